@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
-using Wlq.Common.Data;
+using Ralsalin.Common.Data;
 using System.Security.Permissions;
 
 namespace Core

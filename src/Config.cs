@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Data.OleDb;
-using Wlq.Common.Data;
+using Ralsalin.Common.Data;
 using System.Security.Permissions;
 using System.Text;
 

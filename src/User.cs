@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.OleDb;
 using System.Web;
-using Wlq.Common.Data;
+using Ralsalin.Common.Data;
 using Core.Security;
 
 

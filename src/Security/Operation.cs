@@ -112,9 +112,29 @@ namespace Core.Security
         
         }
 
+        /// <summary>
+        /// 授予该角色的操作,各带其描述;未存入 w_operation 的操作不列出。
+        /// </summary>
         public  IList<Operation> GetOperations(string roleName)
         {
-            return null;
+            IList<Operation> list = new List<Operation>();
+
+            foreach (Permission permission in Permission.GetPermissionsByRoleName(roleName))
+            {
+                OleDbParameter parm = new OleDbParameter(PARM_OPERATION_NAME, OleDbType.VarChar);
+                parm.Value = permission.OperationName;
+                using (OleDbDataReader reader = AccessHelper.ExecuteReader(AccessHelper.ConnectionStringLocalTransaction,
+                                                                                      System.Data.CommandType.Text,
+                                                                                      SQL_SELECT_OPERATION_BY_NAME, parm))
+                {
+                    if (reader.Read())
+                    {
+                        list.Add(new Operation(reader.GetString(0), reader.GetString(1)));
+                    }
+                }
+            }
+
+            return list;
         }
         #endregion
 

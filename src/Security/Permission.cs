@@ -18,6 +18,7 @@ namespace Core.Security
 		private const string SQL_SELECT_PERMISSION_COUNT_BY_ALL	    = "SELECT COUNT(rolename) FROM w_roleoperationrelation WHERE rolename=@rolename AND name=@name";
 		private const string SQL_DELETE_PERMISSION_BY_ALL			= "DELETE FROM w_roleoperationrelation WHERE rolename=@rolename AND name=@name";
 		private const string SQL_INSERT_PERMISSION					= "INSERT INTO w_roleoperationrelation(rolename,name) VALUES(@rolename,@name)";
+		private const string SQL_DELETE_PERMISSIONS_BY_ROLENAME	= "DELETE FROM w_roleoperationrelation WHERE rolename=@rolename";
 
 		private const string PARM_PERMISSION_ROLENAME  = "@rolename";
 		private const string PARM_PERMISSION_NAME	   = "@name";
@@ -208,9 +209,18 @@ namespace Core.Security
         }
 
 
+        /// <summary>
+        /// 删除该角色的全部授权。
+        /// </summary>
         public void DeleteAll(string roleName)
         {
-             
+            OleDbParameter param = new OleDbParameter(PARM_PERMISSION_ROLENAME,OleDbType.VarChar);
+            param.Value = roleName;
+
+            using(OleDbConnection conn = new OleDbConnection(AccessHelper.ConnectionStringLocalTransaction))
+            {
+                AccessHelper.ExecuteNonQuery(conn,System.Data.CommandType.Text,SQL_DELETE_PERMISSIONS_BY_ROLENAME,param);
+            }
         }
 		#endregion
 		

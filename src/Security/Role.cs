@@ -72,9 +72,9 @@ namespace Core.Security
 				};
             parms[0].Value=userName;
 			parms[1].Value = roleName;
-			using(OleDbConnection conn = new OleDbConnection(Wlq.Common.Data.AccessHelper.ConnectionStringLocalTransaction))
+			using(OleDbConnection conn = new OleDbConnection(Ralsalin.Common.Data.AccessHelper.ConnectionStringLocalTransaction))
 			{
-				Wlq.Common.Data.AccessHelper.ExecuteNonQuery(conn,CommandType.Text,SQL_INSERT_USERROLERELATION,parms);
+				Ralsalin.Common.Data.AccessHelper.ExecuteNonQuery(conn,CommandType.Text,SQL_INSERT_USERROLERELATION,parms);
 			}
 		}
         /// <summary>
@@ -93,9 +93,9 @@ namespace Core.Security
 				};
             parms[0].Value=userName;
 			parms[1].Value = roleName;	
-			using(OleDbConnection conn = new OleDbConnection(Wlq.Common.Data.AccessHelper.ConnectionStringLocalTransaction))
+			using(OleDbConnection conn = new OleDbConnection(Ralsalin.Common.Data.AccessHelper.ConnectionStringLocalTransaction))
 			{
-				Wlq.Common.Data.AccessHelper.ExecuteNonQuery(conn,CommandType.Text,SQL_DELETE_USERROLERELATION,parms);
+				Ralsalin.Common.Data.AccessHelper.ExecuteNonQuery(conn,CommandType.Text,SQL_DELETE_USERROLERELATION,parms);
 			}
         }
         /// <summary>
@@ -155,11 +155,11 @@ namespace Core.Security
 				};
             parms[0].Value = roleName;
             parms[1].Value=userName;
-            using(OleDbConnection conn=new OleDbConnection(Wlq.Common.Data.AccessHelper.ConnectionStringLocalTransaction))
+            using(OleDbConnection conn=new OleDbConnection(Ralsalin.Common.Data.AccessHelper.ConnectionStringLocalTransaction))
             {
                 // COUNT always returns one row, so when nothing matches the scalar is 0, not
                 // empty.
-                result = int.Parse(Wlq.Common.Data.AccessHelper.ExecuteScalar(conn, CommandType.Text, SQL_SELECT_ROLE_COUNT_BY_ALL,parms).ToString());
+                result = int.Parse(Ralsalin.Common.Data.AccessHelper.ExecuteScalar(conn, CommandType.Text, SQL_SELECT_ROLE_COUNT_BY_ALL,parms).ToString());
             }
             return result;
         }
@@ -172,7 +172,7 @@ namespace Core.Security
 		{
 			IList<Role> roles=new List<Role>();
 			using(OleDbDataReader reader=
-                Wlq.Common.Data.AccessHelper.ExecuteReader(Wlq.Common.Data.AccessHelper.ConnectionStringLocalTransaction, CommandType.Text, SQL_SELECT_ROLES, null))
+                Ralsalin.Common.Data.AccessHelper.ExecuteReader(Ralsalin.Common.Data.AccessHelper.ConnectionStringLocalTransaction, CommandType.Text, SQL_SELECT_ROLES, null))
 			{
 				while(reader.Read())
 				{
@@ -195,7 +195,7 @@ namespace Core.Security
 
             OleDbParameter parm = new OleDbParameter(PARM_USER_USERNAME, OleDbType.VarChar);
             parm.Value = userName;
-            using (OleDbDataReader reader = Wlq.Common.Data.AccessHelper.ExecuteReader(Wlq.Common.Data.AccessHelper.ConnectionStringLocalTransaction, CommandType.Text, SQL_SELECT_ROLES_BY_USERNAME, parm))
+            using (OleDbDataReader reader = Ralsalin.Common.Data.AccessHelper.ExecuteReader(Ralsalin.Common.Data.AccessHelper.ConnectionStringLocalTransaction, CommandType.Text, SQL_SELECT_ROLES_BY_USERNAME, parm))
             {
                 while (reader.Read())
                 {
@@ -207,6 +207,24 @@ namespace Core.Security
             return roles;
         }
 		
+        /// <summary>
+        /// 添加角色
+        /// </summary>
+        public void Insert()
+        {
+            OleDbParameter[] parms = new OleDbParameter[]
+				{
+					new OleDbParameter(PARM_ROLE_ROLENAME,OleDbType.VarChar),
+					new OleDbParameter(PARM_ROLE_DESCRIPTION,OleDbType.VarChar)
+				};
+            parms[0].Value = this.roleName;
+            parms[1].Value = this.description;
+            using (OleDbConnection conn = new OleDbConnection(Ralsalin.Common.Data.AccessHelper.ConnectionStringLocalTransaction))
+            {
+                Ralsalin.Common.Data.AccessHelper.ExecuteNonQuery(conn, CommandType.Text, SQL_INSERT_ROLE, parms);
+            }
+        }
+
         /// <summary>
         /// 角色名
         /// </summary>
