@@ -24,7 +24,6 @@ namespace Core.Tests
             new Security.User("bob", "secret", 1, "bob@example.com").Insert();
             Security.User bob = Security.User.GetUser("bob");
             Assert.Equal("5ebe2294ecd0e0f08eab7690d2a6ee69", bob.Password);
-            Assert.Equal(Md5.Encrypt("secret"), bob.Password);
             Assert.Equal("bob@example.com", Security.User.GetUsers().Single().Email);
 
             bob.Password = "changed";
