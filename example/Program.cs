@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 using System.Web;
@@ -60,12 +61,13 @@ namespace Example
             Category notes = new Category(0, "Notes", "Short notes", 0);
             notes.Insert();
             Console.WriteLine("Categories:");
-            foreach (Category category in Category.GetCategories(0))
+            IList<Category> categories = Category.GetCategories(0);
+            foreach (Category category in categories)
             {
                 Console.WriteLine("  " + category.Id + " " + category.Name + " - " + category.Description);
             }
 
-            Category first = Category.GetCategories(0)[0];
+            Category first = categories[0];
             Comment comment = new Comment(0, first.Id, "Reader", "reader@example.com", "http://example.com", "Nice post!", DateTime.Now);
             comment.Insert();
             Console.WriteLine("Comments on post " + first.Id + ": " + Comment.Count(first.Id));
