@@ -22,8 +22,8 @@ namespace Core
         private const string SQL_SELECT_COMMENTS_ORDER = "SELECT TOP {0} * FROM (SELECT * FROM comment ORDER BY {1} {2}) AS T";
         private const string SQL_SELECT_COMMENTS_BY_PID = "SELECT * FROM comment WHERE pid=@pid";
         private const string SQL_SELECT_COMMENT_COUNT_BY_PID = "SELECT COUNT(id) FROM comment WHERE pid=@pid";
-        private const string SQL_INSERT_COMMENT = "INSERT INTO comment(pid,name,email,website,content) VALUES(@pid,@name,@email,@website,@content)";
-        private const string SQL_DELETE_COMMENT_BY_ID = "DELETE comment WHERE id=@id";
+        private const string SQL_INSERT_COMMENT = "INSERT INTO comment(pid,name,email,website,content,[date]) VALUES(@pid,@name,@email,@website,@content,@date)";
+        private const string SQL_DELETE_COMMENT_BY_ID = "DELETE FROM comment WHERE id=@id";
 
         #endregion
 

@@ -3,7 +3,7 @@
 // 所以不在 Windows 上编译时,本文件的同名类型编入库中(源代码中的类型优先,警告 CS0436 已关闭)。
 // 只有本项目代码调用的成员;实际工作交给 SQLite(Mono.Data.Sqlite),连接字符串中的 Data Source
 // 指定数据库文件。给定的 SQL 原样接收,按 Jet 的方式处理:参数按位置绑定(多余的参数忽略),
-// VALUES 列表中的裸名称视为参数,SELECT TOP n,省略 FROM 的 DELETE,计数等整数标量返回 Int32。
+// SELECT TOP n,计数等整数标量返回 Int32。
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -125,19 +125,13 @@ namespace System.Data.OleDb
         private SqliteCommand Translate()
         {
             RegexOptions options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
-            // DELETE comment WHERE ... :Jet 允许省略 FROM
-            string sql = Regex.Replace(commandText, @"^\s*DELETE\s+(?!FROM\b)", "DELETE FROM ", options);
+            string sql = commandText;
             // SELECT TOP n ... 即 SELECT ... LIMIT n
             Match top = Regex.Match(sql, @"^\s*SELECT\s+TOP\s+(\d+)\s+(.*)$", options);
             if (top.Success)
             {
                 sql = "SELECT " + top.Groups[2].Value + " LIMIT " + top.Groups[1].Value;
             }
-            // VALUES 列表中 Jet 解析不了的裸名称是参数
-            sql = Regex.Replace(sql, @"VALUES\s*\((.*?)\)", delegate(Match m)
-            {
-                return "VALUES(" + Regex.Replace(m.Groups[1].Value, @"(?<![@\w])([A-Za-z_]\w*)", "@$1") + ")";
-            }, options);
             // 参数按位置绑定:第 i 个占位符取第 i 个参数,多余的参数忽略
             SqliteCommand cmd = new SqliteCommand(connection.connection);
             int index = 0;

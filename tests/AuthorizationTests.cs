@@ -31,6 +31,7 @@ namespace Core.Tests
             Assert.Equal(new[] { "reader", "editor" }, authorization.GetRoles("~/Default.aspx"));
             Assert.True(authorization.IsAuthorization("~/Admin/Index.aspx", "admin"));
             Assert.False(authorization.IsAuthorization("~/Admin/Index.aspx", "editor"));
+            Assert.False(authorization.IsAuthorization("~/Admin/Index.aspx", "O'Brien"));
         }
 
         [Fact]

@@ -86,7 +86,8 @@ namespace Core.Tests
         public void PostComment()
         {
             Comment raised = null;
-            Comment comment = new Comment(0, 7, "ann", "ann@example.com", "http://ann.example.com", "hello", DateTime.MinValue);
+            DateTime date = new DateTime(2026, 12, 14, 9, 30, 0);
+            Comment comment = new Comment(0, 7, "ann", "ann@example.com", "http://ann.example.com", "hello", date);
             comment.Inserted += delegate(object sender, EventArgs<Comment> e) { raised = e.Obj; };
             comment.Insert();
 
@@ -94,7 +95,7 @@ namespace Core.Tests
             Comment stored = Comment.GetComments(7)[0];
             Assert.Equal(new object[] { 7, "ann", "ann@example.com", "http://ann.example.com", "hello" },
                 new object[] { stored.Pid, stored.Name, stored.Email, stored.Website, stored.Content });
-            Assert.InRange(stored.Date, DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+            Assert.Equal(date, stored.Date);
         }
 
         [Fact]

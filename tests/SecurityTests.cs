@@ -26,11 +26,14 @@ namespace Core.Tests
             Assert.Equal("5ebe2294ecd0e0f08eab7690d2a6ee69", bob.Password);
             Assert.Equal("bob@example.com", Security.User.GetUsers().Single().Email);
 
-            bob.Password = "changed";
             bob.Email = "robert@example.com";
             bob.Update();
-            Assert.Equal(Md5.Encrypt("changed"), Security.User.GetUser("bob").Password);
+            Assert.Equal("5ebe2294ecd0e0f08eab7690d2a6ee69", Security.User.GetUser("bob").Password);
             Assert.Equal("robert@example.com", Security.User.GetUser("bob").Email);
+
+            bob.Password = "changed";
+            bob.Update();
+            Assert.Equal(Md5.Encrypt("changed"), Security.User.GetUser("bob").Password);
 
             bob.Delete();
             Assert.Empty(Security.User.GetUsers());

@@ -32,11 +32,11 @@ namespace Core.Security
         /// <param name="roleName">角色名</param>
         public void AuthorizationForRole(string pathValue, string roleName)
         {
-            XmlNode roleNode = xml.ChildNodes[1].SelectSingleNode(string.Format("//configuration/location[@path='{0}']/system.web/authorization/allow[@roles='{1}']", pathValue, roleName));
+            XmlNode roleNode = xml.ChildNodes[1].SelectSingleNode(string.Format("//configuration/location[@path={0}]/system.web/authorization/allow[@roles={1}]", Literal(pathValue), Literal(roleName)));
 
             if (roleNode == null)
             {
-                XmlNode authorizationNode = xml.ChildNodes[1].SelectSingleNode(string.Format("//configuration/location[@path='{0}']/system.web/authorization", pathValue));
+                XmlNode authorizationNode = xml.ChildNodes[1].SelectSingleNode(string.Format("//configuration/location[@path={0}]/system.web/authorization", Literal(pathValue)));
 
                 if (authorizationNode != null)
                 {
@@ -68,7 +68,7 @@ namespace Core.Security
         {
             IList<string> roles = new List<string>();
 
-            XmlNodeList roleNodes = xml.ChildNodes[1].SelectNodes(string.Format("//configuration/location[@path='{0}']/system.web/authorization/allow", pathValue));
+            XmlNodeList roleNodes = xml.ChildNodes[1].SelectNodes(string.Format("//configuration/location[@path={0}]/system.web/authorization/allow", Literal(pathValue)));
 
             foreach (XmlNode roleNode in roleNodes)
             {
@@ -85,7 +85,7 @@ namespace Core.Security
         /// <param name="roleName">角色名</param>
         public bool IsAuthorization(string pathValue, string roleName)
         {
-            XmlNode authorizationNode = xml.ChildNodes[1].SelectSingleNode(string.Format("//configuration/location[@path='{0}']/system.web/authorization/allow[@roles='{1}']", pathValue, roleName));
+            XmlNode authorizationNode = xml.ChildNodes[1].SelectSingleNode(string.Format("//configuration/location[@path={0}]/system.web/authorization/allow[@roles={1}]", Literal(pathValue), Literal(roleName)));
 
             return authorizationNode == null ? false : true;
         }
@@ -96,9 +96,26 @@ namespace Core.Security
         /// <param name="pathValue">路径，如：~/Domin/Index.aspx</param>
         public bool IsAuthorizationForAnonymous(string pathValue)
         {
-            XmlNode authorizationNode = xml.ChildNodes[1].SelectSingleNode(string.Format("//configuration/location[@path='{0}']/system.web/authorization/deny[@users='*']", pathValue));
+            XmlNode authorizationNode = xml.ChildNodes[1].SelectSingleNode(string.Format("//configuration/location[@path={0}]/system.web/authorization/deny[@users='*']", Literal(pathValue)));
 
             return authorizationNode == null ? true : false;
+        }
+
+        /// <summary>
+        /// 把值写成 XPath 字符串：含单引号时用双引号括起，两种引号都含时用 concat 拼接。
+        /// </summary>
+        /// <param name="value">路径或角色名</param>
+        private static string Literal(string value)
+        {
+            if (!value.Contains("'"))
+            {
+                return "'" + value + "'";
+            }
+            if (!value.Contains("\""))
+            {
+                return "\"" + value + "\"";
+            }
+            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
         }
 
 

@@ -23,7 +23,7 @@ namespace Core.Security
         private const string SQL_SELECT_USER_BY_USERNAME = "SELECT [username],[password],[type],email FROM w_user WHERE [username]=@username";
 
         // Insert.
-        private const string SQL_INSERT_USER = "INSERT INTO w_user([username],[password],type,email) VALUES(@username,@password,@type,email)";
+        private const string SQL_INSERT_USER = "INSERT INTO w_user([username],[password],type,email) VALUES(@username,@password,@type,@email)";
 
         // Update.
         private const string SQL_UPDATE_USER = "UPDATE w_user SET [password]=@password,type=@type,email=@email WHERE [username]=@username";
@@ -196,7 +196,8 @@ namespace Core.Security
                 new OleDbParameter(PARM_USER_TYPE, OleDbType.Integer), 
                 new OleDbParameter(PARM_USER_EMAIL, OleDbType.VarChar), 
                 new OleDbParameter(PARM_USER_USERNAME, OleDbType.VarChar) };
-            parms[0].Value = Md5.Encrypt(this.password);
+            // 由 GetUser 读出的用户，password 已是散列值，未改时原样保存。
+            parms[0].Value = this.password == User.GetUser(this.userName).password ? this.password : Md5.Encrypt(this.password);
             parms[1].Value = this.type;
             parms[2].Value = this.email;
             parms[3].Value = this.userName;
