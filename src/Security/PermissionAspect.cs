@@ -14,11 +14,11 @@ namespace Core.Security
     /// </summary>
     class PermissionAspect : IMessageSink
     {
-        private IMessageSink nextMsg;
+        private IMessageSink nextSink;
 
-        public PermissionAspect(IMessageSink nextMsg)
+        public PermissionAspect(IMessageSink nextSink)
         {
-            this.nextMsg = nextMsg;
+            this.nextSink = nextSink;
         }
 
         private void PreProcess(IMessage msg)
@@ -58,7 +58,7 @@ namespace Core.Security
 
         public IMessageSink NextSink
         {
-            get { return nextMsg; }
+            get { return nextSink; }
         }
 
         public IMessage SyncProcessMessage(IMessage msg)
@@ -66,8 +66,7 @@ namespace Core.Security
             // The check runs before forwarding, so an exception from it stops the call from ever
             // reaching the next sink.
             PreProcess(msg);
-            IMessage returnMessage = nextMsg.SyncProcessMessage(msg);
-            return returnMessage;
+            return nextSink.SyncProcessMessage(msg);
 
         }
 

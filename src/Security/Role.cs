@@ -132,9 +132,7 @@ namespace Core.Security
         /// <returns></returns>
         public static IList<Role> GetRolesForUser()
         {
-            IList<Role> roles = new List<Role>();
-            roles = GetRoles(User.Current.UserName);
-            return roles;
+            return GetRoles(User.Current.UserName);
         }
         /// <summary>
         /// 统计某用户在某角色内的数量 应该只为0或1
