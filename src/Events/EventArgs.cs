@@ -4,7 +4,7 @@ namespace Core.Events
 {
     public class EventArgs<T> : EventArgs
     {
-        object obj;
+        T obj;
 
         public EventArgs(T obj)
         {
@@ -14,7 +14,7 @@ namespace Core.Events
 
         public T Obj
         {
-            get { return (T)obj; }
+            get { return obj; }
             set { obj = value; }
         }
     }
