@@ -34,7 +34,7 @@ namespace Core
         private const string PARM_CONFIG_METAKEYWORD = "@metakeyword";
         private const string PARM_CONFIG_METADESCRIPTION = "@metadescription";
         private const string PARM_CONFIG_CUSTOM = "@custom";
-        private const string PARM_CONFIG_FALG = "@flag";
+        private const string PARM_CONFIG_FLAG = "@flag";
 
         private string key;
         private string name;
@@ -143,7 +143,7 @@ namespace Core
                 new OleDbParameter(PARM_CONFIG_METAKEYWORD,OleDbType.VarChar),
                 new OleDbParameter(PARM_CONFIG_METADESCRIPTION,OleDbType.VarChar),
                 new OleDbParameter(PARM_CONFIG_CUSTOM,OleDbType.VarChar),		
-                new OleDbParameter(PARM_CONFIG_FALG,OleDbType.TinyInt)
+                new OleDbParameter(PARM_CONFIG_FLAG,OleDbType.TinyInt)
             };
             parms[0].Value = this.key;
             parms[1].Value = this.name;
