@@ -92,7 +92,7 @@ namespace Core.Security
         }
 
         /// <summary>
-        /// Writes a new row for the pair. The shown code does not count existing rows first.
+        /// Writes a new row for the pair without counting existing rows first.
         /// </summary>
         public static void PermissionOperationForRole(string roleName, string operationName)
         {
