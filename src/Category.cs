@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
 using Ralsalin.Common.Data;
-using System.Security.Permissions;
 
 namespace Core
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.OleDb;
 using Ralsalin.Common.Data;
-using System.Security.Permissions;
 using System.Text;
 
 namespace Core

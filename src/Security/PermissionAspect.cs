@@ -3,8 +3,6 @@ using System.Reflection;
 using System.Runtime.Remoting.Proxies;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
-using System.Data.Sql;
-using System.Data.SqlClient;
 
 namespace Core.Security
 {

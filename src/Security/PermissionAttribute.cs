@@ -1,6 +1,5 @@
 using System.Runtime.Remoting.Activation;
 using System.Runtime.Remoting.Contexts;
-using System.Security.Cryptography;
 
 namespace Core.Security
 {
